@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using SollaFen;
 
 namespace RalraTor
 {
@@ -69,7 +70,7 @@ namespace RalraTor
             WiMax.SelectionKey = SelectionKey;
             WiMax.Units = Units;
             WiMax.GPS_Stored = false;
-            WiMax.WiData.Reset();
+            WiMax.WiData.ClearPa();
             TotalBytes = input.Length;
 
             if ((SelectionKey & WiMax.SK_HEADER) > 0)

@@ -49,8 +49,9 @@ namespace RalraTor
         }
 
         /// <summary>
-        /// InBand is given bin numbers divided by 4. For example, StartBin 48000 with 2000 bins at
-        /// stride 1 checks 12000 and 12500. It returns 0 when both ends pass and -1 otherwise.
+        /// InBand is given the bins themselves, in the same 0.05 MHz steps as the merged bands. For
+        /// example, StartBin 48000 with 2000 bins at stride 1 checks 48000 and 50000. It returns 0
+        /// when both ends pass and -1 otherwise.
         /// </summary>
         public Int32 Validate()
         {
@@ -59,12 +60,12 @@ namespace RalraTor
                 return (-1);
             }
 
-            if (!Rf.InBand(StartBin / 4))
+            if (!Rf.InBand(StartBin))
             {
                 return (-1);
             }
 
-            UInt32 endstep = (StartBin + NumberOfBins * Stride) / 4;
+            UInt32 endstep = StartBin + NumberOfBins * Stride;
 
             if (!Rf.InBand(endstep))
             {

@@ -1,4 +1,5 @@
 using System;
+using RalraTor;
 
 namespace SollaFen
 {

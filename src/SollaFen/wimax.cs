@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using RalraTor;
 
 namespace SollaFen
 {
@@ -245,6 +246,10 @@ namespace SollaFen
                     StoreFrequencyList(data, bytes);
                     break;
 
+                case rspSetSingleIndex:
+                    StoreSetSingleIndexData(data, bytes);
+                    break;
+
                 // A frequency-changed row is produced only when scan detect and the placeholder
                 // bit are both selected and no WiMAX record was stored since the previous change.
                 // WiMaxDetected is then cleared so each frequency interval starts unflagged.
@@ -263,13 +268,11 @@ namespace SollaFen
                     WiMaxDetected = false;
                     break;
 
-                // These command ids share the values 5, 6, 12 and 13, which have no handler of
-                // their own. Records carrying those ids fall through to default and change
-                // nothing.
+                // These command ids share the values 5, 6 and 12, which have no handler of their
+                // own. Records carrying those ids fall through to default and change nothing.
                 case cmdGetFrequency:
                 case cmdSetScanData:
                 case cmdSetProcessingFlags:
-                case cmdSetSingleIndex:
 
                 default:
                     break;
