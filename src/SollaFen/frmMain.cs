@@ -147,7 +147,6 @@ namespace SollaFen
             }
             else
             {
-                pbProgress.Value = 100;
                 lblStatus.Text = "Done";
             }
             btnConvert.Enabled = true;
