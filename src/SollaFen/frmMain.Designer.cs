@@ -32,8 +32,11 @@ namespace SollaFen
             this.txtOutput = new System.Windows.Forms.TextBox();
             this.btnOutput = new System.Windows.Forms.Button();
             this.clbColumns = new System.Windows.Forms.CheckedListBox();
+            this.lblBase = new System.Windows.Forms.Label();
             this.nudBase = new System.Windows.Forms.NumericUpDown();
+            this.lblUnits = new System.Windows.Forms.Label();
             this.cboUnits = new System.Windows.Forms.ComboBox();
+            this.lblDelimiter = new System.Windows.Forms.Label();
             this.cboDelimiter = new System.Windows.Forms.ComboBox();
             this.btnConvert = new System.Windows.Forms.Button();
             this.btnCancel = new System.Windows.Forms.Button();
@@ -119,9 +122,17 @@ namespace SollaFen
             this.clbColumns.Size = new System.Drawing.Size(200, 289);
             this.clbColumns.TabIndex = 6;
             // 
+            // lblBase
+            // 
+            this.lblBase.Location = new System.Drawing.Point(230, 73);
+            this.lblBase.Name = "lblBase";
+            this.lblBase.Size = new System.Drawing.Size(62, 13);
+            this.lblBase.TabIndex = 7;
+            this.lblBase.Text = "Base ID:";
+            // 
             // nudBase
             // 
-            this.nudBase.Location = new System.Drawing.Point(230, 70);
+            this.nudBase.Location = new System.Drawing.Point(298, 70);
             this.nudBase.Maximum = new decimal(new int[] {
             15,
             0,
@@ -129,7 +140,15 @@ namespace SollaFen
             0});
             this.nudBase.Name = "nudBase";
             this.nudBase.Size = new System.Drawing.Size(60, 20);
-            this.nudBase.TabIndex = 7;
+            this.nudBase.TabIndex = 8;
+            // 
+            // lblUnits
+            // 
+            this.lblUnits.Location = new System.Drawing.Point(230, 103);
+            this.lblUnits.Name = "lblUnits";
+            this.lblUnits.Size = new System.Drawing.Size(62, 13);
+            this.lblUnits.TabIndex = 9;
+            this.lblUnits.Text = "Units:";
             // 
             // cboUnits
             // 
@@ -137,10 +156,18 @@ namespace SollaFen
             this.cboUnits.Items.AddRange(new object[] {
             "Metric",
             "English"});
-            this.cboUnits.Location = new System.Drawing.Point(230, 100);
+            this.cboUnits.Location = new System.Drawing.Point(298, 100);
             this.cboUnits.Name = "cboUnits";
             this.cboUnits.Size = new System.Drawing.Size(100, 21);
-            this.cboUnits.TabIndex = 8;
+            this.cboUnits.TabIndex = 10;
+            // 
+            // lblDelimiter
+            // 
+            this.lblDelimiter.Location = new System.Drawing.Point(230, 133);
+            this.lblDelimiter.Name = "lblDelimiter";
+            this.lblDelimiter.Size = new System.Drawing.Size(62, 13);
+            this.lblDelimiter.TabIndex = 11;
+            this.lblDelimiter.Text = "Delimiter:";
             // 
             // cboDelimiter
             // 
@@ -148,17 +175,17 @@ namespace SollaFen
             this.cboDelimiter.Items.AddRange(new object[] {
             "Tab",
             "Comma"});
-            this.cboDelimiter.Location = new System.Drawing.Point(230, 130);
+            this.cboDelimiter.Location = new System.Drawing.Point(298, 130);
             this.cboDelimiter.Name = "cboDelimiter";
             this.cboDelimiter.Size = new System.Drawing.Size(100, 21);
-            this.cboDelimiter.TabIndex = 9;
+            this.cboDelimiter.TabIndex = 12;
             // 
             // btnConvert
             // 
             this.btnConvert.Location = new System.Drawing.Point(230, 336);
             this.btnConvert.Name = "btnConvert";
             this.btnConvert.Size = new System.Drawing.Size(80, 23);
-            this.btnConvert.TabIndex = 10;
+            this.btnConvert.TabIndex = 13;
             this.btnConvert.Text = "Convert";
             this.btnConvert.Click += new System.EventHandler(this.btnConvert_Click);
             // 
@@ -168,7 +195,7 @@ namespace SollaFen
             this.btnCancel.Location = new System.Drawing.Point(336, 336);
             this.btnCancel.Name = "btnCancel";
             this.btnCancel.Size = new System.Drawing.Size(80, 23);
-            this.btnCancel.TabIndex = 11;
+            this.btnCancel.TabIndex = 14;
             this.btnCancel.Text = "Cancel";
             this.btnCancel.Click += new System.EventHandler(this.btnCancel_Click);
             // 
@@ -177,14 +204,14 @@ namespace SollaFen
             this.pbProgress.Location = new System.Drawing.Point(12, 370);
             this.pbProgress.Name = "pbProgress";
             this.pbProgress.Size = new System.Drawing.Size(404, 43);
-            this.pbProgress.TabIndex = 12;
+            this.pbProgress.TabIndex = 15;
             // 
             // lblStatus
             // 
             this.lblStatus.Location = new System.Drawing.Point(12, 420);
             this.lblStatus.Name = "lblStatus";
             this.lblStatus.Size = new System.Drawing.Size(404, 13);
-            this.lblStatus.TabIndex = 13;
+            this.lblStatus.TabIndex = 16;
             // 
             // tmrProgress
             // 
@@ -203,8 +230,11 @@ namespace SollaFen
             this.Controls.Add(this.txtOutput);
             this.Controls.Add(this.btnOutput);
             this.Controls.Add(this.clbColumns);
+            this.Controls.Add(this.lblBase);
             this.Controls.Add(this.nudBase);
+            this.Controls.Add(this.lblUnits);
             this.Controls.Add(this.cboUnits);
+            this.Controls.Add(this.lblDelimiter);
             this.Controls.Add(this.cboDelimiter);
             this.Controls.Add(this.btnConvert);
             this.Controls.Add(this.btnCancel);
@@ -227,8 +257,11 @@ namespace SollaFen
         private System.Windows.Forms.TextBox txtOutput;
         private System.Windows.Forms.Button btnOutput;
         private System.Windows.Forms.CheckedListBox clbColumns;
+        private System.Windows.Forms.Label lblBase;
         private System.Windows.Forms.NumericUpDown nudBase;
+        private System.Windows.Forms.Label lblUnits;
         private System.Windows.Forms.ComboBox cboUnits;
+        private System.Windows.Forms.Label lblDelimiter;
         private System.Windows.Forms.ComboBox cboDelimiter;
         private System.Windows.Forms.Button btnConvert;
         private System.Windows.Forms.Button btnCancel;

@@ -84,6 +84,7 @@ namespace SollaFen
 
         private void btnConvert_Click(object sender, EventArgs e)
         {
+            ValidateChildren();
             if (txtInput.Text.Length == 0 || txtOutput.Text.Length == 0)
             {
                 lblStatus.Text = "Choose the log and the text file first.";
@@ -147,6 +148,7 @@ namespace SollaFen
             }
             else
             {
+                pbProgress.Value = 100;
                 lblStatus.Text = "Done";
             }
             btnConvert.Enabled = true;

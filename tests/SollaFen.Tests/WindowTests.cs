@@ -46,6 +46,7 @@ namespace SollaFen.Tests
                     System.Threading.Thread.Sleep(10);
                 }
                 Assert.Equal("Done", status.Text);
+                Assert.Equal(100, Find<ProgressBarPlus>(f, "pbProgress").Value);
                 Assert.True(Find<Button>(f, "btnConvert").Enabled);
                 Logs.Wait((Process)typeof(frmMain).GetField("process", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f));
             }
