@@ -84,7 +84,9 @@ namespace SollaFen
 
         private void btnConvert_Click(object sender, EventArgs e)
         {
-            ValidateChildren();
+            // Mono's NumericUpDown can miss a typed value: take it from the text.
+            ushort typed;
+            if (UInt16.TryParse(nudBase.Text, out typed)) nudBase.Value = Math.Min(typed, nudBase.Maximum);
             if (txtInput.Text.Length == 0 || txtOutput.Text.Length == 0)
             {
                 lblStatus.Text = "Choose the log and the text file first.";

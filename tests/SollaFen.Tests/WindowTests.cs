@@ -85,7 +85,10 @@ namespace SollaFen.Tests
                 Check(f, "GPS Time", "Scan Detect");
                 Find<ComboBox>(f, "cboUnits").SelectedIndex = 1;
                 Find<ComboBox>(f, "cboDelimiter").SelectedIndex = 0;
-                Find<NumericUpDown>(f, "nudBase").Value = 5;
+                TextBox typed = Find<NumericUpDown>(f, "nudBase").Controls.OfType<TextBox>().First();
+                typed.Text = "3";
+                Find<Button>(f, "btnConvert").PerformClick();
+                typed.Text = "5";
                 Find<Button>(f, "btnConvert").PerformClick();
 
                 // The log does not exist: Start throws, the window says why and nothing runs.
