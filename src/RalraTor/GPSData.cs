@@ -95,8 +95,12 @@ namespace RalraTor
 				Latitude = this.FlipUInt32(data, cntr);
 				cntr += 4;
 				// LSB is 90/2^31 degree, so a raw 0x40000000 (2^30) gives 45.0. The hemisphere is
-				// held separately in LatitudeSign.
+				// held separately in LatitudeSign, and south comes out negative.
 				LatDegrees = Latitude * 90.0 / Math.Pow(2, 31);
+				if( LatitudeSign != 0)
+				{
+					LatDegrees = -LatDegrees;
+				}
 
 				Longitude = this.FlipInt32(data, cntr);
 				cntr += 4;
@@ -182,9 +186,10 @@ namespace RalraTor
 					else
 						StatusString = "UNLOCKED";
 
-				// LSB is 1/256, so a raw 512 means 2.0 m of altitude or 2.0 m/s of speed.
+				// LSB is 1/256, so a raw 512 means 2.0 m of altitude or 2.0 m/s of speed, which is
+				// kept as 7.2 km/h.
 				Altitude = AltitudeRaw / 256.0;
-				Speed	=	SpeedRaw / 256.0;
+				Speed	=	SpeedRaw / 256.0 * 3.6;
 
 				
 
@@ -229,7 +234,7 @@ namespace RalraTor
 				intval = (int)(rawval/100);
 				// Converts ddmm.mmmm to degrees: 4807.038 gives 48 + 7.038/60 = 48.1173.
 				this.LatDegrees = (double)((rawval - (intval* 100))/60.0) + intval;
-				// Latitude stays positive and only LatitudeSign records the hemisphere; any letter
+				// LatitudeSign records the hemisphere and south comes out negative; any letter
 				// other than 'N' counts as south.
 				if( abuffer[3][0] == 'N')
 				{
@@ -238,6 +243,7 @@ namespace RalraTor
 				else
 				{
 					this.LatitudeSign = 1;
+					this.LatDegrees = -this.LatDegrees;
 				}// end of else
 
 				rawval = Double.Parse( abuffer[4]);

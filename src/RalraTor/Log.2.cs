@@ -82,6 +82,8 @@ namespace RalraTor
         public void Close()
             {
             Logging = false;
+            // Closing the writer flushes it and closes the file under it.
+            LogFile?.Close();
             }
         }
     }

@@ -105,6 +105,8 @@ namespace RalraTor
 		public void Close()
 		{
 			this.Logging = false;
+			// Closing the writer flushes it and closes the file under it.
+			LogFile?.Close();
 		}
 	}// end of Log Class
 }

@@ -38,7 +38,15 @@ namespace RalraTor
             input = new FileStream(InFile, FileMode.Open, FileAccess.Read);
             reader = new BinaryReader(input);
 
-            output = new FileStream(OutFile, FileMode.Create, FileAccess.Write);
+            try
+            {
+                output = new FileStream(OutFile, FileMode.Create, FileAccess.Write);
+            }
+            catch (Exception)
+            {
+                reader.Close();
+                throw;
+            }
             writer = new StreamWriter(output);
 
             BytesRead = 0;
@@ -90,10 +98,6 @@ namespace RalraTor
             }
             if (ShuttingDown)
                 Cancelled = true;
-            
-            // This is set before the streams are closed, so a poller can see completion while
-            // output is still being flushed.
-            Completed = true;
 
             try
             {
@@ -106,13 +110,18 @@ namespace RalraTor
             {
 
             }
+
+            // This is set once the streams are closed, so a poller that sees completion can read
+            // the whole output.
+            Completed = true;
         }
 
         public UInt16 GetPercentComplete()
         {
             // BytesRead * 100 is computed in long, so large files do not overflow. Example: 512 of
-            // 2048 bytes read gives 25.
-            return ((UInt16)((BytesRead * 100) / input.Length));
+            // 2048 bytes read gives 25. TotalBytes stays once the input is closed; an empty input
+            // gives 0.
+            return ((UInt16)((BytesRead * 100) / Math.Max(TotalBytes, 1)));
         }
 
         public bool Complete() { return Completed; }

@@ -51,7 +51,15 @@ namespace RalraTor
         {
             input = new FileStream(InFile, FileMode.Open, FileAccess.Read);
             reader = new BinaryReader(input);
-            output = new FileStream(OutFile, FileMode.Create, FileAccess.Write);
+            try
+            {
+                output = new FileStream(OutFile, FileMode.Create, FileAccess.Write);
+            }
+            catch (Exception)
+            {
+                reader.Close();
+                throw;
+            }
             writer = new StreamWriter(output);
 
             BytesRead = 0;
@@ -113,8 +121,6 @@ namespace RalraTor
                 Cancelled = true;
             }
 
-            Completed = true;
-
             try
             {
                 reader.Close();
@@ -126,14 +132,18 @@ namespace RalraTor
             {
             }
 
+            // Set once the output is closed, so a poller that sees it can read the whole file.
+            Completed = true;
+
         }
 
         /// <summary>
-        /// Integer percentage, for example 512 of 2048 bytes gives 25.
+        /// Integer percentage, for example 512 of 2048 bytes gives 25. It reads TotalBytes, which
+        /// stays once the input is closed; an empty input gives 0.
         /// </summary>
         public UInt16 GetPercentComplete()
         {
-            return (UInt16)((BytesRead * 100) / input.Length);
+            return (UInt16)((BytesRead * 100) / Math.Max(TotalBytes, 1));
         }
 
         public bool Complete()

@@ -27,6 +27,12 @@ namespace RalraTor
             {
                 components.Dispose();
             }
+            if (disposing)
+            {
+                BlueBrush.Dispose();
+                BlackBrush.Dispose();
+                WhiteBrush.Dispose();
+            }
             base.Dispose(disposing);
         }
 
@@ -77,7 +83,7 @@ namespace RalraTor
             set
             {
                 min = value;
-                this.Invalidate();
+                pBar.Invalidate();
             }
             get
             {
@@ -90,7 +96,7 @@ namespace RalraTor
             set
             {
                 max = value;
-                this.Invalidate();
+                pBar.Invalidate();
             }
             get
             {
@@ -123,20 +129,22 @@ namespace RalraTor
         private void pBar_Paint(object sender, PaintEventArgs e)
         {
             Font f = new Font(FontFamily.GenericSansSerif, 10f, FontStyle.Bold);
-            // Width uses integer division by (max - min). With Width 150, val 40 and range 0..100,
-            // the bar is 60 px. min narrows the divisor but does not offset the bar.
-            e.Graphics.FillRectangle(BlueBrush, 0, 0, (this.Width * val) / (max - min), this.Height);
+            // Width uses integer division by (max - min), counting val from min. With Width 150,
+            // val 40 and range 0..100, the bar is 60 px; val 100 in range 50..150 fills half.
+            e.Graphics.FillRectangle(BlueBrush, 0, 0, (this.Width * (val - min)) / (max - min), this.Height);
+            int percent = ((val - min) * 100) / (max - min);
 
-            SizeF str = e.Graphics.MeasureString(val.ToString() + "%", f);
+            SizeF str = e.Graphics.MeasureString(percent.ToString() + "%", f);
             short y = (short)((this.Height / 2) - (str.Height / 2));
             short x = (short)((this.Width / 2) - (str.Width / 2));
 
             // Text turns white once the bar covers half or more, so it stays readable on blue. val
             // 50 with range 0..100 gives 50, which is white.
-            if (((val * 100) / (max - min)) < 50)
-                e.Graphics.DrawString(val.ToString() + "%", f, BlackBrush, x, y);
+            if (percent < 50)
+                e.Graphics.DrawString(percent.ToString() + "%", f, BlackBrush, x, y);
             else
-                e.Graphics.DrawString(val.ToString() + "%", f, WhiteBrush, x, y);
+                e.Graphics.DrawString(percent.ToString() + "%", f, WhiteBrush, x, y);
+            f.Dispose();
         }
 
         private void ProgressBarPlus_Resize(object sender, EventArgs e)

@@ -83,8 +83,8 @@ namespace RalraTor
 		}// end of copy constructor
 		/// <summary>
 		/// Layout is a ushort band count, then a uint start and a uint stop per band, in machine
-		/// byte order. Reading stops once pos reaches length, and any Band slots not reached stay
-		/// null.
+		/// byte order. Reading stops once pos reaches length, and Bands then counts only the bands
+		/// read whole.
 		/// </summary>
 		public void Load( byte[] data, uint length)
 		{
@@ -109,6 +109,7 @@ namespace RalraTor
 				pos+=4;
 				if( pos >= length)
 				{
+					this.Bands = i;
 					break;
 				}
 				i64 = BitConverter.ToUInt32( data, pos);
@@ -116,6 +117,7 @@ namespace RalraTor
 				pos+=4;
 				if( pos >= length)
 				{
+					this.Bands = (ushort)(i + 1);
 					break;
 				}
 			}
@@ -132,6 +134,11 @@ namespace RalraTor
 		{
 			short i, j;
 			bool merged = false;
+			if( this.Bands == 0)
+			{
+				this.CBands = 0;
+				return;
+			}
 			this.CBands = 1;
 			this.CBand[this.CBands-1].Start = this.Band[0].Start;
 			this.CBand[this.CBands-1].Stop = this.Band[0].Stop;
@@ -140,34 +147,26 @@ namespace RalraTor
 				merged = false;
 				for( j = 0; j < this.CBands; j++)
 				{
-					// first check to see if the right end of i interval is equal 
-					// to a left side of j interval
-					if( this.Band[i].Start == this.CBand[j].Stop)
+					// Check to see if the i interval overlaps or touches
+					// the j interval, and widen j to cover both.
+					if( this.Band[i].Start <= this.CBand[j].Stop && this.Band[i].Stop >= this.CBand[j].Start)
 					{
-						
-						this.CBand[j].Stop = this.Band[i].Stop;
-						merged = true;
-					}
-					// Now check to see if the left end of the i interval is equal
-					// to the right side of the j interval.
-					if( this.Band[i].Stop == this.CBand[j].Start)
-					{
-						
-						this.CBand[j].Start = this.Band[i].Start;
+						this.CBand[j].Start = Math.Min( this.CBand[j].Start, this.Band[i].Start);
+						this.CBand[j].Stop = Math.Max( this.CBand[j].Stop, this.Band[i].Stop);
 						merged = true;
 					}
 				}
 				if( !merged)
 				{
-					this.CBands++;
-					// Guards the 10 preallocated slots; returning here leaves any later bands out
-					// of the merged set.
+					// Guards the 10 preallocated slots; once they are full, returning here leaves
+					// any later bands out of the merged set.
 					if( this.CBands >= 10)
 					{
 						return;
 					}
 					else
 					{
+						this.CBands++;
 						this.CBand[this.CBands-1].Start = this.Band[i].Start;
 						this.CBand[this.CBands-1].Stop = this.Band[i].Stop;
 					}
@@ -182,9 +181,9 @@ namespace RalraTor
 		/// <returns>Number of steps (.05 MHz each)</returns>
 		public uint StepCount( double frequency)
 		{
-			// Truncates toward zero, so 0.12 MHz gives 2 steps. A quotient falling just under a
-			// whole number loses one step.
-			return (uint)(frequency / 0.05);
+			// Truncates toward zero, so 0.12 MHz gives 2 steps. The quotient is first rounded to six
+			// places, so 2300.35 MHz, which divides to just under 46007, gives 46007.
+			return (uint)Math.Round( frequency / 0.05, 6);
 		}// end of StepCount method
 		/// <summary>
 		/// Converts a number of steps into the actual

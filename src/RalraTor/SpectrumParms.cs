@@ -203,8 +203,8 @@ namespace RalraTor
             double a = AdjustSpan(c, RequestedSpan);
 
             UInt32 i = Rf.StepCount(c);
-            NumberOfBins = Rf.StepCount(a);
-            StartBin = i - (NumberOfBins / 2);
+            NumberOfBins = Rf.StepCount(a) / Stride;
+            StartBin = i - ((NumberOfBins / 2) * Stride);
         }
 
         public void SetStart(double RequestedStart)
@@ -213,7 +213,7 @@ namespace RalraTor
             double a = AdjustStop(l);
 
             StartBin = Rf.StepCount(l);
-            NumberOfBins = Rf.StepCount(a) - StartBin;
+            NumberOfBins = (Rf.StepCount(a) - StartBin) / Stride;
         }
 
         /// <summary>
@@ -234,7 +234,7 @@ namespace RalraTor
         /// </summary>
         public double AdjustStop(double NewStart)
         {
-            double h = Rf.MHz(StartBin + NumberOfBins);
+            double h = Rf.MHz(StartBin + NumberOfBins * Stride);
             double s = Rf.Normalize((NewStart + 2.0), 2, 0);
 
             return (Math.Max(s, h));
@@ -246,7 +246,7 @@ namespace RalraTor
             double a = AdjustStart(h);
 
             StartBin = Rf.StepCount(a);
-            NumberOfBins = Rf.StepCount(h) - StartBin;
+            NumberOfBins = (Rf.StepCount(h) - StartBin) / Stride;
         }
 
         public void SetResBW(UInt16 value)

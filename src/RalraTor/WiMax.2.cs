@@ -161,8 +161,8 @@ namespace RalraTor
         public static UInt64 SK_PLACEHOLDER = 0x0000000000100000;
 
 
-        public static byte UNITS_ENGLISH = 1;
-        public static byte UNITS_METRIC = 2;
+        public const byte UNITS_ENGLISH = 1;
+        public const byte UNITS_METRIC = 2;
 
         public static byte CurrentMode = IDLE_MODE;
 
@@ -1287,17 +1287,27 @@ namespace RalraTor
                 {
                     comma = true;
                 }
-                // Only the first preamble is written. ProcessRecord makes an SK_INDWIMAX line only
-                // when PaCount is above 0.
-                s += WiData.Pa[0].index.ToString();
-                s += Delimiter;
-                s += WiData.Pa[0].CellID.ToString();
-                s += Delimiter;
-                s += WiData.Pa[0].Segment.ToString();
-                s += Delimiter;
-                s += WiData.Pa[0].cinr.ToString("F02");
-                s += Delimiter;
-                s += WiData.Pa[0].rssi.ToString("F02");
+                // Only the first preamble is written. A scan-detect line without one leaves the
+                // five fields empty, as Pa[0] then holds an earlier record's preamble.
+                if (WiData.PaCount > 0)
+                {
+                    s += WiData.Pa[0].index.ToString();
+                    s += Delimiter;
+                    s += WiData.Pa[0].CellID.ToString();
+                    s += Delimiter;
+                    s += WiData.Pa[0].Segment.ToString();
+                    s += Delimiter;
+                    s += WiData.Pa[0].cinr.ToString("F02");
+                    s += Delimiter;
+                    s += WiData.Pa[0].rssi.ToString("F02");
+                }
+                else
+                {
+                    s += Delimiter;
+                    s += Delimiter;
+                    s += Delimiter;
+                    s += Delimiter;
+                }
 
                 // NewMp is cleared so the same multipath set is written only once. Lines without a
                 // new set carry no Mp columns.

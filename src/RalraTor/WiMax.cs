@@ -318,9 +318,9 @@ namespace RalraTor
         }
 
         /// <summary>
-        /// The payload is a list of TLVs: a 2-byte type, a 2-byte length that is skipped, then a
-        /// value decoded by type. An index past the end of data or of an array is caught, and Load
-        /// returns false.
+        /// The payload is a list of TLVs: a 2-byte type, a 2-byte length, then a value decoded by
+        /// type; the next TLV starts where the length says. An index past the end of data or of an
+        /// array is caught, and Load returns false.
         /// </summary>
         public Boolean Load(Byte[] data, UInt32 length)
         {
@@ -333,6 +333,7 @@ namespace RalraTor
             Int16 is16;
             Boolean AllRssi;
             Int32 r;
+            Int32 next;
 
             try
             {
@@ -342,7 +343,8 @@ namespace RalraTor
                     t = BitConverter.ToUInt16(data, j);
                     j += 2;
 
-                    // Bypass length.
+                    // Get TLV length.
+                    next = j + 2 + BitConverter.ToUInt16(data, j);
                     j += 2;
 
 
@@ -472,6 +474,7 @@ namespace RalraTor
 
                             break;
                     }
+                    j = next;
                 }
 
                 // The result is true only when there is at least one preamble and every rssi is at

@@ -159,9 +159,9 @@ namespace SollaFen
                 }
 
                 // With StartBin 48000 and TotalBins 1000, the center is 48500 * 0.05 = 2425.
-                // TotalBins / 2 uses integer division, and Stride affects only the span: 1000 * 1
-                // * 0.05 = 50.
-                CenterF = (StartBin + (TotalBins / 2)) * .05;
+                // TotalBins / 2 uses integer division, and Stride scales both: at stride 2 the
+                // center is 49000 * 0.05 = 2450 and the span 1000 * 2 * 0.05 = 100.
+                CenterF = (StartBin + (TotalBins / 2) * Stride) * .05;
                 SpanF = (TotalBins * Stride) * .05;
 
                 // Any change in start, bin count or stride counts as a new range.

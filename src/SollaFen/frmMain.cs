@@ -132,14 +132,7 @@ namespace SollaFen
         {
             if (!process.Complete())
             {
-                try
-                {
-                    pbProgress.Value = process.GetPercentComplete();
-                }
-                catch (ObjectDisposedException)
-                {
-                    // The worker closes its input right after it completes.
-                }
+                pbProgress.Value = process.GetPercentComplete();
                 return;
             }
 

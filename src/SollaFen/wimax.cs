@@ -132,8 +132,8 @@ namespace SollaFen
         public static ulong SK_RSSI_ONLY = SK_PLACEHOLDER * 0x2;
 
 
-        public static byte UNITS_ENGLISH = 1;
-        public static byte UNITS_METRIC = 2;
+        public const byte UNITS_ENGLISH = 1;
+        public const byte UNITS_METRIC = 2;
 
         public static ushort UseBase = 0;
 
@@ -252,6 +252,7 @@ namespace SollaFen
 
                 // A frequency-changed row is produced only when scan detect and the placeholder
                 // bit are both selected and no WiMAX record was stored since the previous change.
+                // Its base cells stay empty, as the last base was read on an earlier frequency.
                 // WiMaxDetected is then cleared so each frequency interval starts unflagged.
                 case rspFrequencyChanged:
                     StoreWiMaxFrequency(data, bytes);
@@ -262,6 +263,7 @@ namespace SollaFen
                             if (!WiMaxDetected)
                             {
                                 data_type = SK_FREQUENCY_CHANGED;
+                                WiData.ClearPa();
                             }
                         }
                     }

@@ -23,10 +23,11 @@ namespace SollaFen.Tests
 
         static readonly byte[] NoBase = Logs.Record(WiMax.rspWiMaxData, w => { });
 
-        // Binary GPS record 16: 45 N, 90 W, 100 m, 10 (speed), week 1000, 01:02:03, 3D lock.
+        // Binary GPS record 16: 45 S, 90 W, 100 m, 10 m/s, week 1000, 01:02:03, 3D lock.
         static readonly byte[] Gps = Logs.Record(WiMax.rspGPSData, w =>
         {
-            w.Write(new byte[5]);
+            w.Write(new byte[4]);
+            w.Write((byte)1);
             w.Write(BigEndian(0x40000000));
             w.Write(BigEndian(0xC0000000));
             w.Write((byte)0);
@@ -39,6 +40,19 @@ namespace SollaFen.Tests
             w.Write(new byte[12]);
             w.Write(new byte[] { 0, 0x80 });
         });
+
+        // Band data record 7: a band count, then the start and stop of each band.
+        static byte[] BandRecord(ushort count, params uint[] edges)
+        {
+            return Logs.Record(WiMax.rspGetBandData, w =>
+            {
+                w.Write(count);
+                foreach (uint e in edges)
+                {
+                    w.Write(e);
+                }
+            });
+        }
 
         static byte[] BigEndian(uint value)
         {
@@ -65,6 +79,11 @@ namespace SollaFen.Tests
                 Logs.Spectrum(-40, 160, -1000, -800, -1600));
 
             Assert.Equal(new[] { "-40\t500\t2425.0000\t50.0000\t2400.0000\t3\t0.0500\t-62\t-50\t-100" }, lines);
+
+            // At stride 2 the 1000 bins span 100 MHz, centred on 2450.
+            byte[] stride2 = Logs.Spectrum(-40, 160, -1000);
+            stride2[10] = 2;
+            Assert.Equal(new[] { "2450.0000\t100.0000\t2400.0000\t1\t0.1000\t-62" }, Logs.Convert(WiMax.SK_SPECTRUM, METRIC, stride2));
         }
 
         [Fact]
@@ -77,7 +96,7 @@ namespace SollaFen.Tests
             // The first row carries the frequency of an earlier run; 2650 MHz had no WiMAX record.
             Assert.Equal(3, lines.Length);
             Assert.Equal("2600.0000\t-62\t3\t20.00\t-60.00", lines[1]);
-            Assert.Equal("2650.0000", lines[2].Split('\t')[0]);
+            Assert.Equal("2650.0000\t\t\t\t", lines[2]);
         }
 
         [Fact]
@@ -127,20 +146,20 @@ namespace SollaFen.Tests
         public void Gps_BinaryAndTextRecordsFillTheGpsColumns()
         {
             byte[] gga = Logs.Record(WiMax.rspNewGPSData,
-                w => w.Write(Encoding.ASCII.GetBytes("$GPGGA,123456,4807.038,N,01131.000,W,1,08,0.9,545.4,M,46.9,M,,")));
+                w => w.Write(Encoding.ASCII.GetBytes("$GPGGA,123456,4807.038,S,01131.000,W,1,08,0.9,545.4,M,46.9,M,,")));
 
             string[] lines = Logs.Convert(WiMax.SK_GPSDATE | WiMax.SK_GPSTIME | WiMax.SK_LATITUDE | WiMax.SK_LONGITUDE |
                 WiMax.SK_GPS_STATUS | WiMax.SK_GPS_SPEED | WiMax.SK_GPS_ALTITUDE | WiMax.SK_WIMAX_SCAN_DETECT, METRIC,
                 Gps, NoBase, gga, NoBase);
 
             Assert.Equal(new[] {
-                "10/21/2018\t01:02:03\t45.000000\t-90.000000\t3D Lock\t10.00\t100.00\t\t\t",
-                "10/21/2018\t12:34:56\t48.117300\t-11.516667\t3D Lock\t10.00\t545.40\t\t\t" }, lines);
+                "10/21/2018\t01:02:03\t-45.000000\t-90.000000\t3D Lock\t36.00\t100.00\t\t\t",
+                "10/21/2018\t12:34:56\t-48.117300\t-11.516667\t3D Lock\t36.00\t545.40\t\t\t" }, lines);
         }
 
         [Theory]
-        [InlineData(2, "(km/h)\t(meters)\t#", "10.00\t100.00\t\t\t")]
-        [InlineData(1, "(MPH)\t(feet)\t#", "6.21\t328.08\t\t\t")]
+        [InlineData(2, "(km/h)\t(meters)\t#", "36.00\t100.00\t\t\t")]
+        [InlineData(1, "(MPH)\t(feet)\t#", "22.37\t328.08\t\t\t")]
         public void Units_ChooseTheUnitsRowAndTheValues(byte units, string unitsRow, string row)
         {
             string[] lines = Logs.Convert(WiMax.SK_HEADER | WiMax.SK_GPS_SPEED | WiMax.SK_GPS_ALTITUDE |
@@ -183,6 +202,24 @@ namespace SollaFen.Tests
         }
 
         [Fact]
+        public void BandData_KeepsWhatTheRecordHoldsAndTheRunGoesOn()
+        {
+            // No bands, then a record that names three bands but holds two.
+            byte[] spectrum = Logs.Spectrum(-40, 160, -1000);
+            string[] lines = Logs.Convert(WiMax.SK_SPECTRUM, METRIC,
+                BandRecord(0), spectrum, BandRecord(3, 11500, 12500, 13000, 13500), spectrum);
+
+            Assert.Equal(2, lines.Length);
+            Assert.Equal(2, WiMax.Rf.CBands);
+
+            // Ten bands apart from each other take all ten merged slots; the last is 2660 to 2680.
+            Logs.Convert(0, METRIC, BandRecord(10, Enumerable.Range(0, 10)
+                .SelectMany(k => new[] { 11500u + 200u * (uint)k, 11600u + 200u * (uint)k }).ToArray()));
+            Assert.Equal(10, WiMax.Rf.CBands);
+            Assert.True(WiMax.Rf.InBand(2670.0));
+        }
+
+        [Fact]
         public void SingleIndex_MovesWiMaxFrequencyToTheListsFirstEntry()
         {
             string[] lines = Logs.Convert(WiMax.SK_WIMAX_SCAN_DETECT | WiMax.SK_WIMAX_FREQUENCY, METRIC,
@@ -209,7 +246,10 @@ namespace SollaFen.Tests
         public void Log_FramesHeaderAndRecords()
         {
             Logs.Convert(0, METRIC, Bands);
-            byte[] b = File.ReadAllBytes(Logs.Write(Logs.Frequency(52000)));
+            string path = Logs.Write(Logs.Frequency(52000));
+            // Close lets the file go, so it opens unshared.
+            new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
+            byte[] b = File.ReadAllBytes(path);
 
             // Header record: id 0, length 31 + 8 per merged band, tag, version, band count, bands.
             Assert.Equal(0, b[0]);
@@ -254,6 +294,19 @@ namespace SollaFen.Tests
 
             sp.StartBin = 40000;
             Assert.Equal(-1, sp.Validate());
+
+            // At stride 2 the bins count strides; 2300.35 MHz is 46007 steps.
+            sp.Stride = 2;
+            sp.SetCenterFrequency(2450);
+            sp.SetSpan(100);
+            Assert.Equal(48000u, sp.StartBin);
+            Assert.Equal(1000u, sp.NumberOfBins);
+            sp.SetStop(2600);
+            Assert.Equal(2000u, sp.NumberOfBins);
+            sp.SetStart(2300.35);
+            Assert.Equal(46007u, sp.StartBin);
+            Assert.Equal(2996u, sp.NumberOfBins);
+            Assert.Equal(0, sp.Validate());
         }
 
         [Fact]
@@ -269,6 +322,7 @@ namespace SollaFen.Tests
 
             Assert.True(p.Complete());
             Assert.True(p.Abend());
+            Assert.Equal(0, p.GetPercentComplete());
             Assert.Empty(File.ReadAllLines(output));
         }
     }

@@ -53,7 +53,7 @@ namespace SollaFen.Tests
         }
 
         /// <summary>
-        /// Complete() is set before the output is closed, so the worker thread itself is joined.
+        /// Joins the worker thread, which ends once the output is closed.
         /// </summary>
         public static void Wait(Process p)
         {

@@ -1,3 +1,4 @@
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -55,6 +56,24 @@ namespace SollaFen.Tests
                 "\"Ref Level\",\"Center Frequency\",\"Span\",\"Start Frequency\",\"Readings\",\"Step\",Power",
                 "(dBm),(MHz),(MHz),(MHz),#,(MHz),(dBm)",
                 "-40,2425.0000,50.0000,2400.0000,1,0.0500,-62" }, File.ReadAllLines(output));
+        }
+
+        [Fact]
+        public void ProgressBar_FillsFromMin()
+        {
+            using (ProgressBarPlus bar = new ProgressBarPlus())
+            using (Bitmap bmp = new Bitmap(150, 43))
+            {
+                bar.Size = bmp.Size;
+                bar.Min = 50;
+                bar.Max = 150;
+                bar.Value = 100;
+                // The child panel paints the bar.
+                bar.Controls[0].DrawToBitmap(bmp, new Rectangle(Point.Empty, bmp.Size));
+
+                Assert.Equal(Color.Blue.ToArgb(), bmp.GetPixel(70, 3).ToArgb());
+                Assert.NotEqual(Color.Blue.ToArgb(), bmp.GetPixel(90, 3).ToArgb());
+            }
         }
 
         [Fact]
