@@ -12,14 +12,7 @@ namespace SollaFen.Tests
         static readonly byte METRIC = WiMax.UNITS_METRIC;
 
         // Band data record 7: two bands, 2300 to 2500 and 2500 to 2700 MHz, that merge into one.
-        static readonly byte[] Bands = Logs.Record(WiMax.rspGetBandData, w =>
-        {
-            w.Write((ushort)2);
-            w.Write(11500u);
-            w.Write(12500u);
-            w.Write(12500u);
-            w.Write(13500u);
-        });
+        static readonly byte[] Bands = BandRecord(2, 11500, 12500, 12500, 13500);
 
         static readonly byte[] NoBase = Logs.Record(WiMax.rspWiMaxData, w => { });
 
@@ -41,7 +34,7 @@ namespace SollaFen.Tests
             w.Write(new byte[] { 0, 0x80 });
         });
 
-        // Band data record 7: a band count, then the start and stop of each band.
+        // A band count, then the start and stop of each band.
         static byte[] BandRecord(ushort count, params uint[] edges)
         {
             return Logs.Record(WiMax.rspGetBandData, w =>
