@@ -91,39 +91,39 @@ namespace SollaFen
                 OldTotalBins = TotalBins;
                 OldStride = Stride;
 
-                int biva = 0;
-                RangeIndex = data[biva];
-                biva++;
+                int pos = 0;
+                RangeIndex = data[pos];
+                pos++;
 
-                StartBin = BitConverter.ToUInt32(data, biva);
-                biva += 4;
+                StartBin = BitConverter.ToUInt32(data, pos);
+                pos += 4;
 
-                TotalBins = BitConverter.ToUInt32(data, biva);
-                biva += 4;
+                TotalBins = BitConverter.ToUInt32(data, pos);
+                pos += 4;
 
-                Stride = BitConverter.ToUInt16(data, biva);
-                biva += 2;
+                Stride = BitConverter.ToUInt16(data, pos);
+                pos += 2;
 
-                ResBW = BitConverter.ToUInt16(data, biva);
-                biva += 2;
+                ResBW = BitConverter.ToUInt16(data, pos);
+                pos += 2;
 
-                TriggerPower = BitConverter.ToInt16(data, biva);
-                biva += 2;
+                TriggerPower = BitConverter.ToInt16(data, pos);
+                pos += 2;
 
-                TriggerDelay = BitConverter.ToUInt16(data, biva);
-                biva += 2;
+                TriggerDelay = BitConverter.ToUInt16(data, pos);
+                pos += 2;
 
-                RefLevel = BitConverter.ToInt16(data, biva);
-                biva += 2;
+                RefLevel = BitConverter.ToInt16(data, pos);
+                pos += 2;
 
-                Flags = BitConverter.ToUInt16(data, biva);
-                biva += 2;
+                Flags = BitConverter.ToUInt16(data, pos);
+                pos += 2;
 
-                FirstBin = BitConverter.ToUInt32(data, biva);
-                biva += 4;
+                FirstBin = BitConverter.ToUInt32(data, pos);
+                pos += 4;
 
-                Length = BitConverter.ToUInt16(data, biva);
-                biva += 2;
+                Length = BitConverter.ToUInt16(data, pos);
+                pos += 2;
 
                 if ((Flags & (ushort)(FLAG_TRIGGER_DELAYED | FLAG_TRIGGER_TIMEOUT)) != 0)
                 {
@@ -143,7 +143,7 @@ namespace SollaFen
 
                 for (uint c = 0; c < Length; c++)
                 {
-                    rssi[c] = BitConverter.ToInt16(data, biva);
+                    rssi[c] = BitConverter.ToInt16(data, pos);
                     // Fixed point with 4 fractional bits, truncated toward zero. A raw value of
                     // -1000 gives -62.
                     rssi[c] /= 16;
@@ -155,7 +155,7 @@ namespace SollaFen
                             PeakFrequency = (FirstBin + c - 1) * .05;
                         }
 
-                    biva += 2;
+                    pos += 2;
                 }
 
                 // With StartBin 48000 and TotalBins 1000, the center is 48500 * 0.05 = 2425.

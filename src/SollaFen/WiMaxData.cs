@@ -76,18 +76,18 @@ namespace SollaFen
             
             try
             {
-                int biva = 0;
+                int pos = 0;
 
-                while ((length - (ulong)biva) > 0)
+                while ((length - (ulong)pos) > 0)
                 {
-                    val = BitConverter.ToUInt16(data, biva);
-                    biva += 2;
+                    val = BitConverter.ToUInt16(data, pos);
+                    pos += 2;
 
                     //Skipping ESID
-                    biva += 2;
+                    pos += 2;
 
                     //We have a premature packet
-                    if (biva > length - 1)
+                    if (pos > length - 1)
                     {
                         break;
                     }
@@ -104,18 +104,18 @@ namespace SollaFen
                                 {                            
                                     // Mp entries are mutated in place, which relies on both
                                     // constructors filling every slot with a Complex.
-                                    Mp[i].re = BitConverter.ToInt16(data, biva);
-                                    biva += 2;
+                                    Mp[i].re = BitConverter.ToInt16(data, pos);
+                                    pos += 2;
 
-                                    if ((biva > length - 1) || biva >= length)
+                                    if ((pos > length - 1) || pos >= length)
                                     {
                                         break;
                                     }
-                                    Mp[i].im = BitConverter.ToInt16(data, biva);
-                                    biva += 2;
+                                    Mp[i].im = BitConverter.ToInt16(data, pos);
+                                    pos += 2;
 
                                     //We have a premature packet
-                                    if (biva > length - 1)
+                                    if (pos > length - 1)
                                     {
                                         break;
                                     }
@@ -129,12 +129,12 @@ namespace SollaFen
                             SpecTotal = 0;
                             for (ushort i = 0; i < MAX_FFT_SIZE / 4; i++)
                             {
-                                Spec[i] = BitConverter.ToInt16(data, biva);
+                                Spec[i] = BitConverter.ToInt16(data, pos);
                                 SpecTotal += Spec[i];
-                                biva += 2;
+                                pos += 2;
 
                                 //We have a premature packet
-                                if (biva > length - 1)
+                                if (pos > length - 1)
                                 {
                                     break;
                                 }
@@ -144,16 +144,16 @@ namespace SollaFen
 
                         case EID_TOTAL_CINR_RSSI:
                             // Fixed point with 4 fractional bits. A raw value of 320 gives 20.0.
-                            Cinr = (BitConverter.ToInt16(data, biva)) / 16.0;
-                            biva += 2;
+                            Cinr = (BitConverter.ToInt16(data, pos)) / 16.0;
+                            pos += 2;
 
-                            if (biva <= length - 1)
+                            if (pos <= length - 1)
                             { 
-                                Rssi = (BitConverter.ToInt16(data, biva)) / 16.0;
-                                biva += 2;
+                                Rssi = (BitConverter.ToInt16(data, pos)) / 16.0;
+                                pos += 2;
 
                                 //We have a premature packet
-                                if (biva > length - 1)
+                                if (pos > length - 1)
                                 {
                                     break;
                                 }
@@ -165,18 +165,18 @@ namespace SollaFen
 
                             // Integer division truncates toward zero. A raw value of -1000 gives
                             // -62, not -62.5.
-                            TotalRssi = BitConverter.ToInt16(data, biva) / 16;
-                            biva += 2;
+                            TotalRssi = BitConverter.ToInt16(data, pos) / 16;
+                            pos += 2;
 
                             break;
 
                         case EID_D_PARAMETERS:
                             
-                            Bandwidth = BitConverter.ToUInt16(data, biva);
-                            biva += 2;
+                            Bandwidth = BitConverter.ToUInt16(data, pos);
+                            pos += 2;
 
                             //We have a premature packet
-                            if (biva > length - 1)
+                            if (pos > length - 1)
                             {
                                 break;
                             }
@@ -187,7 +187,7 @@ namespace SollaFen
 
                             // A failed checksum returns instead of breaking, so the rest of the
                             // packet is dropped and PaCount stays 0.
-                            if (!CheckSum(data, biva, 11))
+                            if (!CheckSum(data, pos, 11))
                             {
                                 return;
                             }
@@ -195,12 +195,12 @@ namespace SollaFen
                             PaCount = 1;
                             // BSID is the upper nibble of the first byte. 0xA3 gives 0xA0, and
                             // dividing by 16 gives 10, so the range is 0 to 15.
-                            BSID = (ushort)(data[biva] & 0xF0);
+                            BSID = (ushort)(data[pos] & 0xF0);
                             BSID /= 16;
                             BSID = (ushort)Math.Max(Math.Min((int)BSID, 15), 0);
 
                             // Moves 12 bytes on, one more than the checksum covers.
-                            biva += 12;
+                            pos += 12;
                             break;
                     }
                 }
@@ -272,18 +272,18 @@ namespace SollaFen
 
             try
             {
-                int biva = 0;
+                int pos = 0;
 
-                while ((length - (ulong)biva) > 0)
+                while ((length - (ulong)pos) > 0)
                 {
-                    val = BitConverter.ToUInt16(data, biva);
-                    biva += 2;
+                    val = BitConverter.ToUInt16(data, pos);
+                    pos += 2;
 
                     //Skipping ESID
-                    biva += 2;
+                    pos += 2;
 
                     //We have a premature packet
-                    if (biva > length - 1)
+                    if (pos > length - 1)
                     {
                         break;
                     }
@@ -297,18 +297,18 @@ namespace SollaFen
                             NewMp = true;
                             for (i = 0; i < FFT_Size; i++)
                             {
-                                Mp[i].re = BitConverter.ToInt16(data, biva);
-                                biva += 2;
+                                Mp[i].re = BitConverter.ToInt16(data, pos);
+                                pos += 2;
 
-                                if ((biva > length - 1) || biva >= length)
+                                if ((pos > length - 1) || pos >= length)
                                 {
                                     break;
                                 }
-                                Mp[i].im = BitConverter.ToInt16(data, biva);
-                                biva += 2;
+                                Mp[i].im = BitConverter.ToInt16(data, pos);
+                                pos += 2;
 
                                 //We have a premature packet
-                                if (biva > length - 1)
+                                if (pos > length - 1)
                                 {
                                     break;
                                 }
@@ -322,12 +322,12 @@ namespace SollaFen
                             SpecTotal = 0;
                             for (i = 0; i < FFT_Size; i++)
                             {
-                                Spec[i] = BitConverter.ToInt16(data, biva);
+                                Spec[i] = BitConverter.ToInt16(data, pos);
                                 SpecTotal += Spec[i];
-                                biva += 2;
+                                pos += 2;
 
                                 //We have a premature packet
-                                if (biva > length - 1)
+                                if (pos > length - 1)
                                 {
                                     break;
                                 }
@@ -336,16 +336,16 @@ namespace SollaFen
                             break;
 
                         case EID_TOTAL_CINR_RSSI:
-                            Cinr = (BitConverter.ToInt16(data, biva)) / 16.0;
-                            biva += 2;
+                            Cinr = (BitConverter.ToInt16(data, pos)) / 16.0;
+                            pos += 2;
 
-                            if (biva <= length - 1)
+                            if (pos <= length - 1)
                             {
-                                Rssi = (BitConverter.ToInt16(data, biva)) / 16.0;
-                                biva += 2;
+                                Rssi = (BitConverter.ToInt16(data, pos)) / 16.0;
+                                pos += 2;
 
                                 //We have a premature packet
-                                if (biva > length - 1)
+                                if (pos > length - 1)
                                 {
                                     break;
                                 }
@@ -355,15 +355,15 @@ namespace SollaFen
 
                         case EID_TOTAL_RSSI:
 
-                            TotalRssi = BitConverter.ToInt16(data, biva) / 16;
-                            biva += 2;
+                            TotalRssi = BitConverter.ToInt16(data, pos) / 16;
+                            pos += 2;
 
                             break;
 
                         case EID_PARAMETERS:
 
                             // A byte value of 1 means 5, and any other value means 10.
-                            if (data[biva] == 1)
+                            if (data[pos] == 1)
                             {
                                 Bandwidth = 5;
                             }
@@ -371,12 +371,12 @@ namespace SollaFen
                             {
                                 Bandwidth = 10;
                             }
-                            biva++;
+                            pos++;
 
-                            if (biva <= length - 1)
+                            if (pos <= length - 1)
                             {
-                                FFT_Size = BitConverter.ToUInt16(data, biva);
-                                biva += 2;                                
+                                FFT_Size = BitConverter.ToUInt16(data, pos);
+                                pos += 2;                                
                             }
 
                             break;
