@@ -62,7 +62,7 @@ namespace RalraTor
 
         public static bool ChannelListFlipped = false;
         public static string FirmwareVersion = "Not Acquired";
-        public static char[] chFirmwareVersion = new char[rspGPSData];
+        public static char[] chFirmwareVersion = new char[16];
 
         public static string SerialNumber = "Not Acquired";
         public static char[] chSerialNumber = new char[6];

@@ -57,7 +57,7 @@ namespace SollaFen
 
         public static bool ChannelListFlipped = false;
         public static string FirmwareVersion = "Not Acquired";
-        public static char[] chFirmwareVersion = new char[rspGPSData];
+        public static char[] chFirmwareVersion = new char[16];
         public static string SerialNumber = "Not Acquired";
         public static char[] chSerialNumber = new char[6];
         public static string MACString = "";
@@ -314,23 +314,23 @@ namespace SollaFen
         /// </summary>
         public static ushort StepToChannel(uint s)
         {
-            var channel = s / 5;
+            var freq = s / 5;
             ushort ret;
 
-            if (channel < 3000)
+            if (freq < 3000)
             {
-                if (channel == 2484)
+                if (freq == 2484)
                 {
                     ret = 14;
                 }
                 else
                 {
-                    ret = (ushort)((channel - 2407) / 5);
+                    ret = (ushort)((freq - 2407) / 5);
                 }
             }
-            else if (channel >= 5000)  // A/H 
+            else if (freq >= 5000)  // A/H 
             {
-                ret = (ushort)((channel - 5000) / 5);
+                ret = (ushort)((freq - 5000) / 5);
             }
             else
             {
@@ -409,14 +409,14 @@ namespace SollaFen
         {
             if (FirstFrequency)
             {
-                LastWiMaxFrequency = (double)BitConverter.ToUInt32(data, 0) * 0.05;
+                LastWiMaxFrequency = BitConverter.ToUInt32(data, 0) * 0.05;
                 FirstFrequency = false;
             }
             else
             {
                 LastWiMaxFrequency = WiMaxFrequency;
             }
-            WiMaxFrequency = (double)BitConverter.ToUInt32(data, 0) * 0.05;
+            WiMaxFrequency = BitConverter.ToUInt32(data, 0) * 0.05;
         }
 
         /// <summary>
@@ -428,7 +428,7 @@ namespace SollaFen
 
             CurrentPreamble = data[0];
             FrequencyListIndex = 0;
-            WiMaxFrequency = ((double)FrequencyList[FrequencyListIndex] * 0.05);
+            WiMaxFrequency = FrequencyList[FrequencyListIndex] * 0.05;
             LastWiMaxFrequency = WiMaxFrequency;
         }
 
@@ -830,7 +830,6 @@ namespace SollaFen
                     delimiter = true;
                 }
                 // GPS status has no unit, so only the separator is added, leaving an empty cell.
-                str = str ?? "";
             }
 
             if ((SelectionKey & SK_GPS_SPEED) > 0)
@@ -1013,7 +1012,7 @@ namespace SollaFen
             string str = "";
             OutputString = "";
 
-            double _refLevel = 0;
+            double magNorm = 0;
 
             if ((SelectionKey & SK_GPSDATE) > 0)
             {
@@ -1280,7 +1279,7 @@ namespace SollaFen
                 {
                     // Cleared so the same multipath block is written to one row only.
                     WiData.NewMp = false;
-                    double accumMag = 0.0, newData = 0.0;
+                    double accumMag = 0.0, mpNorm = 0.0;
                     int len = 256;
                     // This total normalises the percentages below.
                     for (int i = 0; i < len; i++)
@@ -1295,9 +1294,9 @@ namespace SollaFen
                         // 76 (integer division), so column 0 shows Mp[76] and column 180 shows
                         // Mp[0]. When every MagSq is zero the division is 0/0 and the cell prints
                         // as NaN.
-                        newData = (double)(WiData.Mp[(i + (len * 30 / 100)) % len].MagSq) * 100.0 / (double)(accumMag);
+                        mpNorm = WiData.Mp[(i + (len * 30 / 100)) % len].MagSq * 100.0 / accumMag;
                         str += Delimiter;
-                        str = str + (newData).ToString("F02");
+                        str = str + mpNorm.ToString("F02");
                     }
 
                 }
@@ -1310,17 +1309,17 @@ namespace SollaFen
                     {
                         if ((WiData.Spec[i]) == 0)
                         {
-                            _refLevel = -60.0;
+                            magNorm = -60.0;
                         }
                         else
                         {
                             // Power of each bin relative to the total, in dB: a Spec of 1 out of a
                             // SpecTotal of 1000 gives -30.00. A zero bin would make Log10 return
                             // negative infinity, so it is written as -60.00 instead.
-                            _refLevel = 10.0 * Math.Log10((double)(WiData.Spec[i]) / (double)(WiData.SpecTotal));
+                            magNorm = 10.0 * Math.Log10((double)WiData.Spec[i] / WiData.SpecTotal);
                         }
                         str += Delimiter;
-                        str = str + (_refLevel).ToString("F02");
+                        str = str + magNorm.ToString("F02");
                     }
                 }
             }
