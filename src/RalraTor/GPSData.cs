@@ -233,7 +233,7 @@ namespace RalraTor
 				rawval = Double.Parse( abuffer[2]);
 				intval = (int)(rawval/100);
 				// Converts ddmm.mmmm to degrees: 4807.038 gives 48 + 7.038/60 = 48.1173.
-				this.LatDegrees = (double)((rawval - (intval* 100))/60.0) + intval;
+				this.LatDegrees = ((rawval - (intval* 100))/60.0) + intval;
 				// LatitudeSign records the hemisphere and south comes out negative; any letter
 				// other than 'N' counts as south.
 				if( abuffer[3][0] == 'N')
@@ -248,7 +248,7 @@ namespace RalraTor
 
 				rawval = Double.Parse( abuffer[4]);
 				intval = (int)(rawval/100);
-				this.LonDegrees = (double)((rawval - (intval * 100))/60.0) + intval;
+				this.LonDegrees = ((rawval - (intval * 100))/60.0) + intval;
 				if( abuffer[5][0] =='W')
 				{
 					this.LonDegrees = -this.LonDegrees;

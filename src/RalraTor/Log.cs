@@ -45,7 +45,7 @@ namespace RalraTor
 			// FileMode.Create replaces any existing file with the same name.
 			fs = new FileStream( filename,
 				FileMode.Create);
-			LogFile = new BinaryWriter((System.IO.Stream)fs);
+			LogFile = new BinaryWriter(fs);
 
 			FileName = filename;
 			// The header is 6 tag bytes, a version byte, 6 serial characters, 16 firmware

@@ -13,8 +13,7 @@ namespace RalraTor
 		/// <param name="offset">offset in destinaation byte buffer where the parsed output is to go</param>
 		public static void ToBytes( uint src, ref byte[] dest, short offset)
 		{
-			byte[] bytes = new byte[4];
-			bytes = BitConverter.GetBytes( src);
+			byte[] bytes = BitConverter.GetBytes( src);
 			System.Buffer.BlockCopy( bytes, 0, dest, offset, 4);
 		}
 		/// <summary>
@@ -22,14 +21,12 @@ namespace RalraTor
 		/// </summary>
 		public static void ToBytes( ushort src, ref byte[] dest, short offset)
 		{
-			byte[] bytes = new byte[2];
-			bytes = BitConverter.GetBytes( src);
+			byte[] bytes = BitConverter.GetBytes( src);
 			System.Buffer.BlockCopy( bytes, 0, dest, offset, 2);
 		}
 		public static void ToBytes( short src, ref byte[] dest, short offset)
 		{
-			byte[] bytes = new byte[2];
-			bytes = BitConverter.GetBytes( src);
+			byte[] bytes = BitConverter.GetBytes( src);
 			System.Buffer.BlockCopy( bytes, 0, dest, offset, 2);
 		}
 

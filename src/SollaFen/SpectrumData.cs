@@ -125,7 +125,7 @@ namespace SollaFen
                 Length = BitConverter.ToUInt16(data, pos);
                 pos += 2;
 
-                if ((Flags & (ushort)(FLAG_TRIGGER_DELAYED | FLAG_TRIGGER_TIMEOUT)) != 0)
+                if ((Flags & (FLAG_TRIGGER_DELAYED | FLAG_TRIGGER_TIMEOUT)) != 0)
                 {
                     TriggerData = true;
                 }

@@ -11,24 +11,18 @@ namespace SollaFen
         /// </summary>
         public static void ToBytes (uint src, ref byte[] dest, short offset)
         {
-            byte[] h = new byte[4];
-
-            h = BitConverter.GetBytes(src);
+            byte[] h = BitConverter.GetBytes(src);
             // Throws if offset is negative or fewer than four bytes follow it.
             Buffer.BlockCopy(h, 0, dest, offset, 4); 
         }
         public static void ToBytes(ushort src, ref byte[] dest, short offset)
         {
-            byte[] h = new byte[2];
-
-            h = BitConverter.GetBytes(src);
+            byte[] h = BitConverter.GetBytes(src);
             Buffer.BlockCopy(h, 0, dest, offset, 2);
         }
         public static void ToBytes(short src, ref byte[] dest, short offset)
         {
-            byte[] h = new byte[2];
-
-            h = BitConverter.GetBytes(src);
+            byte[] h = BitConverter.GetBytes(src);
             Buffer.BlockCopy(h, 0, dest, offset, 2);
         }
     }
