@@ -27,49 +27,49 @@ namespace RalraTor
             // count, then 8 bytes per band (start, stop). Three bands give 31 + 24 = 55 bytes.
             uint length = 31 + (WiMax.Rf.CBands * 8);
 
-            byte[] band = new byte[length];
+            byte[] header = new byte[length];
 
-            band[0] = (byte)'B';
-            band[1] = (byte)'V';
-            band[2] = (byte)'S';
-            band[3] = (byte)'Y';
-            band[4] = (byte)'F';
-            band[5] = (byte)' ';
-            band[6] = (byte)1; // version
+            header[0] = (byte)'B';
+            header[1] = (byte)'V';
+            header[2] = (byte)'S';
+            header[3] = (byte)'Y';
+            header[4] = (byte)'F';
+            header[5] = (byte)' ';
+            header[6] = (byte)1; // version
 
 
 
             for (int k = 0; k < 6; k++)
                 {
-                band[7 + k] = (byte)WiMax.chSerialNumber[k];
+                header[7 + k] = (byte)WiMax.chSerialNumber[k];
                 }
 
             for (int k = 0; k < 16; k++)
                 {
-                band[13 + k] = (byte)WiMax.chFirmwareVersion[k];
+                header[13 + k] = (byte)WiMax.chFirmwareVersion[k];
                 }
 
-            Toolbox.ToBytes(WiMax.Rf.CBands, ref band, (short)29);
-            var end = 31;
+            Toolbox.ToBytes(WiMax.Rf.CBands, ref header, (short)29);
+            var pos = 31;
 
-            for (var kk = 0; kk < WiMax.Rf.CBands; kk++)
+            for (var i = 0; i < WiMax.Rf.CBands; i++)
                 {
-                Toolbox.ToBytes(WiMax.Rf.CBand[kk].Start, ref band, (short)end);
-                end += 4;
-                Toolbox.ToBytes(WiMax.Rf.CBand[kk].Stop, ref band, (short)end);
-                end += 4;
+                Toolbox.ToBytes(WiMax.Rf.CBand[i].Start, ref header, (short)pos);
+                pos += 4;
+                Toolbox.ToBytes(WiMax.Rf.CBand[i].Stop, ref header, (short)pos);
+                pos += 4;
                 }
 
             // Id 0 has no case in ProcessRecord, so conversion reads past this header without
             // output.
-            Write(0, band, length);
+            Write(0, header, length);
 
             Logging = true;
             }
 
         public void Write(byte id, byte[] data, uint bytes)
             {
-            LogFile.Write((byte)id);
+            LogFile.Write(id);
             // The length field is two bytes, so payloads must stay below 65536 bytes to
             // round-trip.
             LogFile.Write((ushort)bytes);
